@@ -377,7 +377,7 @@ namespace PELTELOR.ElreVia.DocExport
 				next = next.Previous;
 			}
 			LinkedListNode<ModelToken>[] pragmas = docPragmas.ToArray();
-			Array.Reverse(pragmas);
+			System.Array.Reverse(pragmas);
 		}
 
 		/// <summary>

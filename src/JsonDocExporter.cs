@@ -48,7 +48,7 @@ namespace PELTELOR.ElreVia.DocExport
 				{
 					analyzer.ParseTreeAndCollectData();
 				}
-				catch (LibraryConcurrentlyChangedDuringDocumentationContributionException ex)
+				catch (LibraryConcurrenltyChangedException ex)
 				{
 					APEnvironment.MessageService.Error(ex.Message, "ConcurrentChange");
 					return result;

@@ -1362,7 +1362,7 @@ namespace PELTELOR.ElreVia.DocExport
             // rather than a denial.
             if (_bExceptionDuringAccessCheck && !APEnvironment.ObjectMgr.ExistsProject(_nProjectHandle))
             {
-                throw new LibraryConcurrentlyChangedDuringDocumentationContributionException(Resources.LibraryConcurrentlyChanged);
+                throw new LibraryConcurrenltyChangedException();
             }
             if (e.Exception != null)
             {
