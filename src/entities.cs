@@ -57,7 +57,7 @@ namespace PELTELOR.ElreVia.DocExport
     /// </summary>
     public bool ShouldSerializeHideWhenReferencedAsDependency() { return this.HideWhenReferencedAsDependency; }
     public bool ShouldSerializePublishSymbolsInContainer() { return this.PublishSymbolsInContainer; }
-    public bool ShouldSerializeDefaultLinkAllContent() { return this.LinkAllContent; }
+    public bool ShouldSerializeLinkAllContent() { return this.LinkAllContent; }
     public bool ShouldSerializeDefaultResolution() { return !String.IsNullOrEmpty(DefaultResolution); }
     /// <summary>
     /// An all-zero Guid is left out of the output. AssignProperies sets ResolverGuid before

@@ -217,7 +217,7 @@ namespace PELTELOR.ElreVia.Core.Components
                 {
                     types = ex.Types.Where(t => t != null).ToArray();
                 }
-                catch (BadImageFormatException)
+                catch (Exception ex) when (ex is BadImageFormatException || ex is FileLoadException)
                 {
                     continue;
                 }

@@ -1,3 +1,0 @@
-// Stand-in for the host: placeholder
-namespace PELTELOR.ElreVia { class HostProgram { static void Main() { } } }
-namespace PELTELOR.ElreVia.MessageService { class HostMessageService { } }
