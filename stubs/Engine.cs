@@ -348,7 +348,7 @@ namespace PELTELOR.ElreVia.MessageService
         {
             string stText = string.Join(" ", new object[] { stMessage }.Concat(arguments.Where(a => !(a is Exception))));
             Exception exception = arguments.OfType<Exception>().FirstOrDefault();
-            if (exception != null)
+            if (exception != null && !stText.Contains(exception.Message))
                 stText += Environment.NewLine + exception.Message;
             Console.Error.WriteLine(stText);
             if (_engine.Frame != null)
