@@ -48,8 +48,8 @@ namespace PELTELOR.ElreVia.Core
     public interface IProjects4 : IProjects
     {
         /// <summary>
-        /// As <see cref="IProjects.OpenProject(string, ProjectAttributes[])"/>; with bUpdateLibraries
-        /// false the references are taken as they are written.
+        /// As <see cref="IProjects.OpenProject(string, ProjectAttributes[])"/>; the stand-in takes the
+        /// references as they are written, whatever bUpdateLibraries says.
         /// </summary>
         IProject OpenProject(string stPath, bool bUpdateLibraries, params ProjectAttributes[] attributes);
     }
