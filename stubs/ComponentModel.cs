@@ -50,14 +50,6 @@ namespace PELTELOR.ElreVia.Core.ComponentModel
             }
         }
 
-        public void Unregister(object instance)
-        {
-            lock (_instances)
-            {
-                _instances.Remove(instance);
-            }
-        }
-
         /// <summary>
         /// Every registered instance of T, in the order of registration.
         /// </summary>

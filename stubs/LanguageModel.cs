@@ -269,16 +269,11 @@ namespace PELTELOR.ElreVia.LanguageModelManager
             switch (obj.Kind)
             {
                 case "POU":
-                    context.Add(DeclarationReader.Read(obj.Declaration, DeclarationKind.Pou, obj.Name, obj.ObjectGuid, stLibraryPath), null);
-                    break;
                 case "DUT":
-                    context.Add(DeclarationReader.Read(obj.Declaration, DeclarationKind.Dut, obj.Name, obj.ObjectGuid, stLibraryPath), null);
-                    break;
                 case "GVL":
-                    context.Add(DeclarationReader.Read(obj.Declaration, DeclarationKind.Gvl, obj.Name, obj.ObjectGuid, stLibraryPath), null);
-                    break;
                 case "Interface":
-                    context.Add(DeclarationReader.Read(obj.Declaration, DeclarationKind.Interface, obj.Name, obj.ObjectGuid, stLibraryPath), null);
+                    context.Add(DeclarationReader.Read(obj.Declaration, (DeclarationKind)Enum.Parse(typeof(DeclarationKind), obj.Kind, true), obj.Name,
+                        obj.ObjectGuid, stLibraryPath), null);
                     break;
                 case "Method":
                     context.Add(DeclarationReader.Read(obj.Declaration, DeclarationKind.Method, obj.Name, obj.ObjectGuid, stLibraryPath), owner);

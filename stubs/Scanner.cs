@@ -283,25 +283,21 @@ namespace PELTELOR.ElreVia.LanguageModelManager
         Repetition,
         ArrayInitialiser,
         StructInitialiser,
-        Assignment,
     }
 
     /// <summary>
-    /// An expression read by the Parser: its kind, its operator text (for unary, binary and
-    /// assignment expressions) and its parts. ToString gives its text as written in the source.
+    /// An expression read by the Parser. ToString gives its text as written in the source.
     /// </summary>
     public class Expression : IExpression
     {
         private readonly string _stText;
 
-        public Expression(string stSource, int nStart, int nEnd, ExpressionKind kind, string stOperator, params Expression[] parts)
+        public Expression(string stSource, int nStart, int nEnd, ExpressionKind kind)
         {
             _stText = stSource.Substring(nStart, nEnd - nStart).Trim();
             Start = nStart;
             End = nEnd;
             Kind = kind;
-            OperatorText = stOperator;
-            Parts = parts;
         }
 
         /// <summary>
@@ -316,14 +312,6 @@ namespace PELTELOR.ElreVia.LanguageModelManager
 
         public ExpressionKind Kind { get; }
 
-        public string OperatorText { get; }
-
-        /// <summary>
-        /// Operands, or the called, indexed or repeated expression followed by its arguments,
-        /// or the items of an initialiser, or the name and value of an assignment.
-        /// </summary>
-        public Expression[] Parts { get; }
-
         public override string ToString()
         {
             return _stText;
@@ -336,19 +324,15 @@ namespace PELTELOR.ElreVia.LanguageModelManager
     public class CompoAccessExpression : Expression, ICompoAccessExpression
     {
         public CompoAccessExpression(string stSource, Expression left, Expression right)
-            : base(stSource, left.Start, right.End, ExpressionKind.Access, ".", left, right)
+            : base(stSource, left.Start, right.End, ExpressionKind.Access)
         {
+            Left = left;
+            Right = right;
         }
 
-        public IExpression Left
-        {
-            get { return Parts[0]; }
-        }
+        public IExpression Left { get; }
 
-        public IExpression Right
-        {
-            get { return Parts[1]; }
-        }
+        public IExpression Right { get; }
     }
 
     /// <summary>
@@ -357,14 +341,12 @@ namespace PELTELOR.ElreVia.LanguageModelManager
     public class SystemScopeExpression : Expression, ISystemScopeExpression
     {
         public SystemScopeExpression(string stSource, int nStart, Expression baseExpression)
-            : base(stSource, nStart, baseExpression.End, ExpressionKind.SystemScope, null, baseExpression)
+            : base(stSource, nStart, baseExpression.End, ExpressionKind.SystemScope)
         {
+            Base = baseExpression;
         }
 
-        public IExpression Base
-        {
-            get { return Parts[0]; }
-        }
+        public IExpression Base { get; }
     }
 
     /// <summary>
@@ -482,7 +464,7 @@ namespace PELTELOR.ElreVia.LanguageModelManager
                     return left;
                 Next();
                 Expression right = ParseBinary(nLevel + 1);
-                left = new Expression(_scanner.Text, left.Start, right.End, ExpressionKind.Binary, stOp, left, right);
+                left = new Expression(_scanner.Text, left.Start, right.End, ExpressionKind.Binary);
             }
         }
 
@@ -493,7 +475,7 @@ namespace PELTELOR.ElreVia.LanguageModelManager
             {
                 Next();
                 Expression operand = ParseUnary();
-                return new Expression(_scanner.Text, op.SourceOffset, operand.End, ExpressionKind.Unary, _scanner.GetTokenText(op).ToUpperInvariant(), operand);
+                return new Expression(_scanner.Text, op.SourceOffset, operand.End, ExpressionKind.Unary);
             }
             return ParsePostfix(ParsePrimary());
         }
@@ -518,7 +500,7 @@ namespace PELTELOR.ElreVia.LanguageModelManager
                     return List(first, null, ExpressionKind.StructInitialiser, Operator.ParenthesisClose, true);
                 Expression inner = ParseBinary(0);
                 IToken close = Expect(Operator.ParenthesisClose, "')'");
-                return new Expression(_scanner.Text, first.SourceOffset, close.SourceOffset + 1, ExpressionKind.Parenthesis, null, inner);
+                return new Expression(_scanner.Text, first.SourceOffset, close.SourceOffset + 1, ExpressionKind.Parenthesis);
             }
             throw Error(first, "an expression");
         }
@@ -548,7 +530,7 @@ namespace PELTELOR.ElreVia.LanguageModelManager
                 else if (Is(next, Operator.Caret))
                 {
                     Next();
-                    expression = new Expression(_scanner.Text, expression.Start, next.SourceOffset + 1, ExpressionKind.Dereference, "^", expression);
+                    expression = new Expression(_scanner.Text, expression.Start, next.SourceOffset + 1, ExpressionKind.Dereference);
                 }
                 else
                 {
@@ -563,24 +545,17 @@ namespace PELTELOR.ElreVia.LanguageModelManager
         /// </summary>
         private Expression List(IToken open, Expression head, ExpressionKind kind, Operator close, bool bAssignments)
         {
-            var parts = new List<Expression>();
-            if (head != null)
-                parts.Add(head);
             IToken end = Peek(0);
             while (!Is(end, close))
             {
                 IToken first = Peek(0);
                 if (bAssignments && first.Type == TokenType.Identifier && (Is(Peek(1), Operator.Assign) || Is(Peek(1), Operator.OutputAssign)))
                 {
+                    // "name :=" or "name =>" before the value
                     Next();
-                    string stOp = _scanner.GetTokenText(Next());
-                    Expression value = ParseBinary(0);
-                    parts.Add(new Expression(_scanner.Text, first.SourceOffset, value.End, ExpressionKind.Assignment, stOp, Single(first, ExpressionKind.Name), value));
+                    Next();
                 }
-                else
-                {
-                    parts.Add(ParseBinary(0));
-                }
+                ParseBinary(0);
                 end = Peek(0);
                 if (Is(end, Operator.Comma))
                     Next();
@@ -589,12 +564,12 @@ namespace PELTELOR.ElreVia.LanguageModelManager
             }
             Next();
             int nStart = head != null ? head.Start : open.SourceOffset;
-            return new Expression(_scanner.Text, nStart, end.SourceOffset + 1, kind, null, parts.ToArray());
+            return new Expression(_scanner.Text, nStart, end.SourceOffset + 1, kind);
         }
 
         private Expression Single(IToken token, ExpressionKind kind)
         {
-            return new Expression(_scanner.Text, token.SourceOffset, token.SourceOffset + _scanner.GetTokenText(token).Length, kind, null);
+            return new Expression(_scanner.Text, token.SourceOffset, token.SourceOffset + _scanner.GetTokenText(token).Length, kind);
         }
 
         private bool IsSystem(IToken token)
