@@ -176,11 +176,12 @@ namespace PELTELOR.ElreVia.DocExport
 			try
 			{
 				header = new DeclarationHeader(_tokens);
+				return header.GetNormalizedText();
 			}
 			catch
 			{
 			}
-			return header == null ? string.Empty : header.GetNormalizedText();
+			return string.Empty;
 		}
 
 		/// <summary>

@@ -2168,7 +2168,7 @@ namespace PELTELOR.ElreVia.DocExport
 			    return;
 			}
             IExternalFileObject external = APEnvironment.ObjectMgr.GetObjectToRead(psNode.ProjectHandle, psNode.ObjectGuid).Object as IExternalFileObject;
-            IFileReference filref = external.FileReference;
+            IFileReference filref = external != null ? external.FileReference : null;
 			if (filref == null)
             {
                 return;

@@ -39,6 +39,7 @@ namespace PELTELOR.ElreVia.DocExport.Tests
         public void TextWithoutHeaderGivesEmptyText()
         {
             Assert.Equal(string.Empty, Header("VAR_GLOBAL\n    nCount : INT;\nEND_VAR\n"));
+            Assert.Equal(string.Empty, Header("FUNCTION_BLOCK\nVAR\nEND_VAR\n"));
         }
     }
 }

@@ -78,6 +78,7 @@ namespace PELTELOR.ElreVia.DocExport.Tests
             Assert.False((bool)doc["ExternalFiles"]["Readme"]["Embedded"]);
             Assert.EndsWith("Data/readme.txt", (string)doc["ExternalFiles"]["Readme"]["AbsolutePath"]);
             Assert.True((bool)doc["ExternalFiles"]["Logo"]["Embedded"]);
+            Assert.Null(doc["ExternalFiles"]["LostFile"]);
             Assert.Equal("Read me first.\n", File.ReadAllText(Path.Combine(stExternals, "readme.txt")));
             Assert.Equal("LOGO", File.ReadAllText(Path.Combine(stExternals, "logo.bin")));
         }
