@@ -29,7 +29,7 @@ namespace PELTELOR.ElreVia.DocExport
 			const long VarGenericSecondFlag = 0x40000000000L;
 
 			// Variables not implementing _IVariable2 are never treated as generic.
-			if ((var as _IVariable2) is _IVariable2 var2)
+			if (var is _IVariable2 var2)
 			{
 				// unchecked keeps the conversion from throwing when the flags value exceeds long
 				// range.

@@ -20,9 +20,9 @@ namespace PELTELOR.ElreVia.DocExport
 		{
 			get
 			{
-				if (((IEngine3)APEnvironment.Engine).OEMCustomization.HasValue("LibDoc", "ExecutablePath"))
+				if (APEnvironment.Engine.OEMCustomization.HasValue("LibDoc", "ExecutablePath"))
 				{
-					return (string)((IEngine3)APEnvironment.Engine).OEMCustomization.GetValue("LibDoc", "ExecutablePath");
+					return (string)APEnvironment.Engine.OEMCustomization.GetValue("LibDoc", "ExecutablePath");
 				}
 				// The default path depends on this assembly's version, so each installed version
 				// finds the generator in its own folder.

@@ -24,7 +24,7 @@ namespace PELTELOR.ElreVia.DocExport
         {
 			get
 			{
-				return string.Format("Library has been changed during documentation generation.");
+				return "Library has been changed during documentation generation.";
 			}
 		}
     }

@@ -2098,11 +2098,11 @@ namespace PELTELOR.ElreVia.DocExport
                 string stProduct = "ELREVIA";
                 try
                 {
-                    if (((IEngine3)APEnvironment.Engine).OEMCustomization.HasValue(null, "Company"))
+                    if (APEnvironment.Engine.OEMCustomization.HasValue(null, "Company"))
                     {
-                        stCompany = ((IEngine3)APEnvironment.Engine).OEMCustomization.GetStringValue(null, "Company");
+                        stCompany = APEnvironment.Engine.OEMCustomization.GetStringValue(null, "Company");
                     }
-                    stProduct = ((IEngine3)APEnvironment.Engine).OEMCustomization.ProductName;
+                    stProduct = APEnvironment.Engine.OEMCustomization.ProductName;
                 }
                 catch { } // no string expected as result => keep default values
                 string stProfile = APEnvironment.ProfileName;

@@ -86,13 +86,9 @@ namespace PELTELOR.ElreVia.Core
         void Finish();
     }
 
-    public interface IEngine3
+    public interface IEngine9
     {
         IOEMCustomization OEMCustomization { get; }
-    }
-
-    public interface IEngine9 : IEngine3
-    {
         IProjects Projects { get; }
         ICommandLineManager CommandLineManager { get; }
         ICommandManager CommandManager { get; }
