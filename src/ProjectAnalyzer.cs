@@ -504,10 +504,10 @@ namespace PELTELOR.ElreVia.DocExport
             }
             else if (typeof(IEmptyObject).IsAssignableFrom(mos.ObjectType))
             {
-                IEmptyObject library = (IEmptyObject)APEnvironment.ObjectMgr.GetObjectToRead(mos.ProjectHandle, mos.ObjectGuid).Object;
-                if (library != null)
+                IEmptyObject emptyObject = (IEmptyObject)APEnvironment.ObjectMgr.GetObjectToRead(mos.ProjectHandle, mos.ObjectGuid).Object;
+                if (emptyObject != null)
                 {
-                    if (library.OriginalObjectTypeGuid.Equals(typeGuidToCompare))
+                    if (emptyObject.OriginalObjectTypeGuid.Equals(typeGuidToCompare))
                     {
                         return true;
                     }
@@ -536,12 +536,12 @@ namespace PELTELOR.ElreVia.DocExport
 				
 			else if (typeof(IEmptyObject).IsAssignableFrom(psNode.ObjectType))
 			{
-				IEmptyObject library = (IEmptyObject)APEnvironment.ObjectMgr.GetObjectToRead(psNode.ProjectHandle, psNode.ObjectGuid).Object;
-				if (library != null)
+				IEmptyObject emptyObject = (IEmptyObject)APEnvironment.ObjectMgr.GetObjectToRead(psNode.ProjectHandle, psNode.ObjectGuid).Object;
+				if (emptyObject != null)
 				{
-					if (library.OriginalObjectTypeGuid.Equals(typeGuidToCompare))
+					if (emptyObject.OriginalObjectTypeGuid.Equals(typeGuidToCompare))
 					{
-                        signature = _pccs.GetSignature(library.MetaObject.ObjectGuid);
+                        signature = _pccs.GetSignature(emptyObject.MetaObject.ObjectGuid);
 						return true;
 					}
 				}
@@ -946,7 +946,7 @@ namespace PELTELOR.ElreVia.DocExport
                     }
                     string stCode = null;
                     IList<ObjectProperty> objectProperties = GetObjectProperties(metaObject);
-                    IDictionary<string, Attribute> actionAttributes = GetAttributes(_pccs.GetSignature(mos.ObjectGuid));
+                    IDictionary<string, Attribute> transitionAttributes = GetAttributes(_pccs.GetSignature(mos.ObjectGuid));
 
                     SetAbsoluteName(guid, stDir + "." + mos.Name);
 
@@ -954,7 +954,7 @@ namespace PELTELOR.ElreVia.DocExport
                     {
                         stCode = GetSTImplementation(transitionObject.Implementation);
                     }
-                    Transition transition = new Transition(mos.Name, actionAttributes, stCode, objectProperties);
+                    Transition transition = new Transition(mos.Name, transitionAttributes, stCode, objectProperties);
                     transitions.Add(mos.Name, transition);
                 }
             }
@@ -1160,15 +1160,15 @@ namespace PELTELOR.ElreVia.DocExport
                         ISignature signature2 = _pccs.GetSignature(mos.ObjectGuid);
                         foreach (Guid guid in mos.SubObjectGuids)
                         {
-                            IMetaObjectStub mosAccessor = APEnvironment.ObjectMgr.GetMetaObjectStub(nHandle, guid);
-                            if (IsObjectOfType(mosAccessor, typeof(IPropertyObject), Common.GUID_PROPERTYOBJECT))
+                            IMetaObjectStub mosProperty = APEnvironment.ObjectMgr.GetMetaObjectStub(nHandle, guid);
+                            if (IsObjectOfType(mosProperty, typeof(IPropertyObject), Common.GUID_PROPERTYOBJECT))
                             {
-                                property = CreateProperty(signature2, mosAccessor, propagetter.OrgName, inheritedFrom, false, null);
+                                property = CreateProperty(signature2, mosProperty, propagetter.OrgName, inheritedFrom, false, null);
                                 // Inherited library properties are listed without their accessors.
                                 property.Accessors = null;
-                                if (!properties.ContainsKey(mosAccessor.Name))
+                                if (!properties.ContainsKey(mosProperty.Name))
                                 {
-                                    properties[mosAccessor.Name] = property;
+                                    properties[mosProperty.Name] = property;
                                 }
                             }
                         }
@@ -1219,9 +1219,9 @@ namespace PELTELOR.ElreVia.DocExport
             {
                 throw new InvalidOperationException(Resources.Error_Internal_PrecompileContextDoesNotExist);
             }
-            string stObjDoc = string.Empty;
-            string stObjType = string.Empty;
             string stObjCom = string.Empty;
+            string stObjType = string.Empty;
+            string stObjDoc = string.Empty;
             IList<string> accessModifiers = null;
             Dictionary<string, PropertyAccessor> accessors = new Dictionary<string, PropertyAccessor>();
             IDictionary<string, Attribute> attributes = null;
@@ -1233,7 +1233,7 @@ namespace PELTELOR.ElreVia.DocExport
                 IVariable variable = parentSignature[mosPropertyObject.Name];
                 if (variable != null)
                 {
-                    stObjDoc = variable.Comment;
+                    stObjCom = variable.Comment;
                     stObjType = variable.Type.ToString();
                     attributes = GetAttributes(variable);
                     attributes.Remove("property");
@@ -1272,14 +1272,14 @@ namespace PELTELOR.ElreVia.DocExport
             }
             IList<ObjectProperty> objectProperties = GetObjectProperties(metaObject);
 
-            return new Property(bPOUProperty, mosPropertyObject.Name, stObjType, stObjCom, stObjDoc, attributes, stObjectDeclaration, stInheritedFrom, accessModifiers, accessors, stIntfDeclaration, objectProperties);
+            return new Property(bPOUProperty, mosPropertyObject.Name, stObjType, stObjDoc, stObjCom, attributes, stObjectDeclaration, stInheritedFrom, accessModifiers, accessors, stIntfDeclaration, objectProperties);
         }
 
         internal PropertyAccessor CreatePropertyAccessor(ISignature signature, IMetaObjectStub mosAccessor, bool bPOUProperty, string stPath)
         {
             PropertyAccessor propAccessor = null;
+            string stObjCom = string.Empty;
             string stObjDoc = string.Empty;
-            string stObjectType = string.Empty;
             IDictionary<string, Attribute> attributes = null;
             IList<Variable> variables = new LList<Variable>();
             IMetaObjectStub mosParent = APEnvironment.ObjectMgr.GetMetaObjectStub(mosAccessor.ProjectHandle, mosAccessor.ParentObjectGuid);
@@ -1321,7 +1321,7 @@ namespace PELTELOR.ElreVia.DocExport
                         }
                         objectProperties = GetObjectProperties(metaObject);
                     }
-                    propAccessor = new PropertyAccessor(true, mosAccessor.Name, stObjectType, stObjDoc, attributes, stCode, variables, stInterfaceDeclaration, stImplementation , objectProperties);
+                    propAccessor = new PropertyAccessor(true, mosAccessor.Name, stObjDoc, stObjCom, attributes, stCode, variables, stInterfaceDeclaration, stImplementation , objectProperties);
                 }
             }
             else
@@ -1335,7 +1335,7 @@ namespace PELTELOR.ElreVia.DocExport
                         stInterfaceDeclaration = GetSTDeclaration(interfaceAccessorObject.Interface);
                     }
                     objectProperties = GetObjectProperties(metaObject);
-                    propAccessor = new PropertyAccessor(false, mosAccessor.Name, stObjectType, stObjDoc, attributes, null, null, stInterfaceDeclaration, stImplementation, objectProperties);
+                    propAccessor = new PropertyAccessor(false, mosAccessor.Name, stObjDoc, stObjCom, attributes, null, null, stInterfaceDeclaration, stImplementation, objectProperties);
                 }
             }
             SetAbsoluteName(mosAccessor.ObjectGuid, stPathAccessor);
@@ -1736,18 +1736,18 @@ namespace PELTELOR.ElreVia.DocExport
                 #endregion
 
                 SetAbsoluteName(psNode.ObjectGuid, stSTPath);
-                string stIntfDeclaration = null;
                 string stObjDeclaration = null;
+                string stIntfDeclaration = null;
                 IMetaObject metaObject = APEnvironment.ObjectMgr.GetObjectToRead(psNode.ProjectHandle, psNode.ObjectGuid);
                 IGVLObject gvl = metaObject.Object as IGVLObject;
                 IList<ObjectProperty> objectProperties = null;
                 // If export is denied, the declaration and object properties stay null.
                 if (gvl != null && ExportGranted(psNode.ObjectGuid))
                 {
-                    stObjDeclaration = GetSTDeclaration(gvl.Interface);
+                    stIntfDeclaration = GetSTDeclaration(gvl.Interface);
                     objectProperties = GetObjectProperties(gvl.MetaObject);
                 }
-                GVLObjectNode gvlNode = new GVLObjectNode(_stDeviceApplicationPath + stObjName, stDoc, stComment, attributes, accessModifiers, stIntfDeclaration, stObjDeclaration, variables, properties, bIsParameterList, objectProperties);
+                GVLObjectNode gvlNode = new GVLObjectNode(_stDeviceApplicationPath + stObjName, stDoc, stComment, attributes, accessModifiers, stObjDeclaration, stIntfDeclaration, variables, properties, bIsParameterList, objectProperties);
                 dictGVLObjects.Add(_stDeviceApplicationPath + stObjName, gvlNode);
         }
         }
