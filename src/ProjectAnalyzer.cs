@@ -216,22 +216,22 @@ namespace PELTELOR.ElreVia.DocExport
                     ISignature signature;
                     if (IsObjectOfType(psNode, typeof(IPOUObject), Common.GUID_POUOBJECT, out signature))
                     {
-                        _stPath = "POUs";
+                        _stPath = Common.POUS;
                         CollectPOUs(_dictPOUs, psNode, signature);
                     }
                     else if (IsObjectOfType(psNode, typeof(IDUTObject), Common.GUID_DUTOBJECT, out signature))
                     {
-                        _stPath = "DataTypes";
+                        _stPath = Common.DATA_TYPES;
                         CollectDataTypes(_dataTypes, psNode, signature);
                     }
                     else if (IsObjectOfType(psNode, typeof(IGVLObject), Common.GUID_GVLOBJECT, out signature))
                     {
-                        _stPath = "GlobalObjects";
+                        _stPath = Common.GLOBAL_OBJECTS;
                         CollectGVLObjects(_gvlObjects, psNode, signature);
                     }
                     else if (IsObjectOfType(psNode, typeof(IInterfaceObject), Common.GUID_INTERFACEOBJECT, out signature))
                     {
-                        _stPath = "Interfaces";
+                        _stPath = Common.INTERFACES;
                         CollectInterfaceObjects(_interfaceObjects, psNode, signature);
                     }
                     // Checked after each object, so the user is asked at most once per object once
@@ -806,7 +806,7 @@ namespace PELTELOR.ElreVia.DocExport
 				string stAttributeContent = variable.GetAttributeValue(stAttribute);
                 // The comment and documentation comments are stored as attributes; they are taken
                 // out here because GetDoc and GetComment return them as separate fields.
-                if (stAttribute != "''NORMAL__COMMENT" && stAttribute != "''DOCU__COMMENT")
+                if (stAttribute != Common.Comment && stAttribute != Common.Doc)
                 {
 				    Attribute attr = new Attribute(stAttribute, stAttributeContent);
 				    dictAttributes.Add(stAttribute, attr);
@@ -828,7 +828,7 @@ namespace PELTELOR.ElreVia.DocExport
             foreach (string stAttribute in signature.Attributes)
 			{
 				string stAttributeContent = signature.GetAttributeValue(stAttribute);
-                if (stAttribute != "''NORMAL__COMMENT" && stAttribute != "''DOCU__COMMENT")
+                if (stAttribute != Common.Comment && stAttribute != Common.Doc)
                 {
 				    Attribute attr = new Attribute(stAttribute, stAttributeContent);
 				    dictAttributes.Add(stAttribute, attr);
@@ -842,9 +842,9 @@ namespace PELTELOR.ElreVia.DocExport
 		/// </summary>
 		internal static string GetDoc(IVariable variable)
 		{
-			if (variable.HasAttribute("''DOCU__COMMENT"))
+			if (variable.HasAttribute(Common.Doc))
 			{
-				return variable.GetAttributeValue("''DOCU__COMMENT");
+				return variable.GetAttributeValue(Common.Doc);
 			}
 			return string.Empty;
 		}
@@ -854,9 +854,9 @@ namespace PELTELOR.ElreVia.DocExport
 		/// </summary>
 		internal static string GetDoc(ISignature signature)
 		{
-			if (signature.HasAttribute("''DOCU__COMMENT"))
+			if (signature.HasAttribute(Common.Doc))
 			{
-				return signature.GetAttributeValue("''DOCU__COMMENT");
+				return signature.GetAttributeValue(Common.Doc);
 			}
 			return string.Empty;
 		}
@@ -866,9 +866,9 @@ namespace PELTELOR.ElreVia.DocExport
 		/// </summary>
 		internal static string GetComment(ISignature signature)
 		{
-			if (signature.HasAttribute("''NORMAL__COMMENT"))
+			if (signature.HasAttribute(Common.Comment))
 			{
-				return signature.GetAttributeValue("''NORMAL__COMMENT");
+				return signature.GetAttributeValue(Common.Comment);
 			}
 			return string.Empty;
 		}
@@ -1050,7 +1050,7 @@ namespace PELTELOR.ElreVia.DocExport
                             stIntfDeclaration = GetSTDeclaration(poumethod.Interface);
                             stCode = GetSTImplementation(poumethod.Implementation);
                         }
-                        stObjectDeclaration = GetObjectDeclarationString(poumethod.Interface, "Method", accessModifiers, stObjName, stReturnType);
+                        stObjectDeclaration = GetObjectDeclarationString(poumethod.Interface, Method.TypeName, accessModifiers, stObjName, stReturnType);
                         objectProperties = GetObjectProperties(poumethod.MetaObject);
                     }
                 }
@@ -1063,7 +1063,7 @@ namespace PELTELOR.ElreVia.DocExport
                         {
                             stIntfDeclaration = GetSTDeclaration(intfmethod.Interface);
                         }
-                        stObjectDeclaration = GetObjectDeclarationString(intfmethod.Interface, "Method", accessModifiers, stObjName, stReturnType);
+                        stObjectDeclaration = GetObjectDeclarationString(intfmethod.Interface, Method.TypeName, accessModifiers, stObjName, stReturnType);
                         objectProperties = GetObjectProperties(intfmethod.MetaObject);
                     }
                 }
@@ -1264,7 +1264,7 @@ namespace PELTELOR.ElreVia.DocExport
             IPropertyObject prop = metaObject.Object as IPropertyObject;
             if (prop != null)
             {
-                stObjectDeclaration = GetObjectDeclarationString(prop.Interface, "Property", accessModifiers, stObjName, stObjType);
+                stObjectDeclaration = GetObjectDeclarationString(prop.Interface, Property.TypeName, accessModifiers, stObjName, stObjType);
                 if (ExportGranted(mosPropertyObject.ObjectGuid))
                 {
                     stIntfDeclaration = GetSTDeclaration(prop.Interface);

@@ -604,7 +604,7 @@ namespace PELTELOR.ElreVia.DocExport
 
     public Method(bool bPOUMethod, string stName, string stReturnType, string stDoc, string stComment, string stVerbatim, IDictionary<string, Attribute> attributes,
       string stInheritedFrom, IList<string> accessModifiers, IList<Variable> variables, string stSTDeclaration, string stSTImplementation, IList<ObjectProperty> objectProperties)
-      : base(stName, stDoc, stComment, attributes, "Method", accessModifiers, stReturnType, null, null, stVerbatim, variables, stSTDeclaration, stSTImplementation, objectProperties)
+      : base(stName, stDoc, stComment, attributes, TypeName, accessModifiers, stReturnType, null, null, stVerbatim, variables, stSTDeclaration, stSTImplementation, objectProperties)
     {
       _bPOUMethod = bPOUMethod;
       InheritedFrom = stInheritedFrom;
@@ -653,7 +653,7 @@ namespace PELTELOR.ElreVia.DocExport
     /// </summary>
     public Property(bool bPOUProperty, string stName, string stReturnType, string stDoc, string stComment, IDictionary<string, Attribute> attributes, string stVerbatim,
       string stInheritedFrom, IList<string> accessModifiers, IDictionary<string, PropertyAccessor> accessors, string stSTDeclaration, IList<ObjectProperty> objectProperties)
-      : base(stName, stDoc, stComment, attributes, "Property", accessModifiers, stReturnType, null, null, stVerbatim, null, stSTDeclaration, null, objectProperties)
+      : base(stName, stDoc, stComment, attributes, TypeName, accessModifiers, stReturnType, null, null, stVerbatim, null, stSTDeclaration, null, objectProperties)
     {
       _bPOUProperty = bPOUProperty;
       InheritedFrom = stInheritedFrom;
